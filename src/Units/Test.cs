@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml;
-using ADCUnit.Engine;
 using HtmlAgilityPack;
 
 namespace ADCUnit.Units
