@@ -201,8 +201,9 @@ namespace ADCUnit
                 if (Directory.Exists(adcParam))
                 {
                     // The untrimmed-case original is kept so the path's case is preserved; only
-                    // the existence check used the lowered copy.
-                    _adcDirPath = args.Last().Trim();
+                    // the existence check used the lowered copy. It is made absolute, because Mono
+                    // reads the backslashes appended to it as separators only in a rooted path.
+                    _adcDirPath = Path.GetFullPath(args.Last().Trim());
                 }
                 else
                 {
