@@ -223,14 +223,14 @@ namespace ADCUnit
             string testsPath = adcPath + "\\Tests\\";
             if (!Directory.Exists(testsPath))
             {
-                MessageBox.Show(Resources.FrmADCUnitTests_LoadTreeview_The__Tests__directory_doesn_t_exist);
+                MessageBox.Show(String.Format(Resources.FrmADCUnitTests_LoadTreeview_The__Tests__directory_doesn_t_exist, testsPath));
                 return;
             }
 
             string testUnitsPath = testsPath + "Units\\";
             if (!Directory.Exists(testUnitsPath))
             {
-                MessageBox.Show(Resources.FrmADCUnitTests_LoadTreeview_The___Tests_Units__doesn_t_exist);
+                MessageBox.Show(String.Format(Resources.FrmADCUnitTests_LoadTreeview_The___Tests_Units__doesn_t_exist, testUnitsPath));
                 return;
             }
 

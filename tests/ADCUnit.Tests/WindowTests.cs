@@ -29,7 +29,7 @@ namespace ADCUnit.Tests
             using (FrmADCUnitTests form = OpenOn(Example.Folder))
             {
                 TreeNode root = Example.Find<TreeView>(form, "tvwTests").Nodes[0];
-                Assert.Equal("4Unit test files", root.Text);
+                Assert.Equal("4 Unit test files", root.Text);
                 Assert.Equal(new[] {"basic.xml", "cases.xml", "fake.xml", "nodes.xml"},
                     root.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(t => t));
                 Assert.Equal(9, root.Nodes.Cast<TreeNode>().Sum(n => n.Nodes.Count));
