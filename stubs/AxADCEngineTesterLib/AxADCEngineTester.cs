@@ -44,7 +44,6 @@ namespace AxADCEngineTesterLib
         private string _adcFolder;
         private XElement _config;
         private readonly Dictionary<string, string> _variables = new Dictionary<string, string>();
-        private string _browserIdentity, _browserResolution, _browserCapabilities;
 
         public AxHost.State OcxState { get; set; }
 
@@ -98,11 +97,9 @@ namespace AxADCEngineTesterLib
             return 0;
         }
 
+        // The resources are the same for every browser here.
         public void SetBrowser(string identity, string resolution, string capabilities)
         {
-            _browserIdentity = identity;
-            _browserResolution = resolution;
-            _browserCapabilities = capabilities;
         }
 
         public short Compile(ref string errorMessage, ref string outputId, ref string head, ref string placeholder, ref string foot)
