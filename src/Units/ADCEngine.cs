@@ -46,15 +46,16 @@ namespace ADCUnit.Units
                 return true;
             }
 
-            // Loading the same path again is skipped. A failed load still records the path, so a
-            // retry with that path reports success.
+            // Loading the same path again is skipped. Only a successful load records the path, so
+            // a retry after a failed load loads again.
             if (_lastUsedADC == path)
             {
                 return true;
             }
-            _lastUsedADC = path;
             // The control reports success as 0.
-            return (_adcEngineTester.LoadADCFile(path) == 0);
+            var success = (_adcEngineTester.LoadADCFile(path) == 0);
+            _lastUsedADC = success ? path : "";
+            return success;
         }
 
         public bool LoadSurveyXml(string surveyXml, string currentQuestion)

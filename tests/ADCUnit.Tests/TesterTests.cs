@@ -50,6 +50,18 @@ namespace ADCUnit.Tests
         }
 
         [Fact]
+        public void AFailedLoadIsLoadedAgainOnTheNextCall()
+        {
+            string folder = Example.NewTempFolder();
+            IADCEngine engine = new ADCEngine();
+
+            Assert.False(engine.LoadADCFile(folder));
+            Assert.False(engine.LoadADCFile(folder));
+            File.Copy(Example.ConfigFile, Path.Combine(folder, "Config.xml"));
+            Assert.True(engine.LoadADCFile(folder));
+        }
+
+        [Fact]
         public void AutoGeneratesTwoTestsAnOutputAndAllowedQuestionType()
         {
             ITester tester = new Tester();
