@@ -212,6 +212,11 @@ namespace ADCUnit.Units
             {
                 var tCase = (Cases) _casesCollection[id];
 
+                // The id is marked before its referenced groups are expanded. A later occurrence
+                // of the same id, in this list or in a referenced one (a group that references
+                // itself, directly or through another group), then adds nothing.
+                cases.MarkHasAlreadyAdded(id);
+
                 if (!string.IsNullOrEmpty(tCase.UseCases))
                 {
                     // Referenced groups are expanded before this group's own cases are appended,
@@ -219,11 +224,6 @@ namespace ADCUnit.Units
                     FlattenCases(cases, tCase.UseCases);
                 }
                 cases.AddRange(tCase);
-
-                // The id is marked only after its referenced groups are expanded and its cases
-                // appended. A later occurrence of the same id, in this list or in a referenced
-                // one, then adds nothing.
-                cases.MarkHasAlreadyAdded(id);
             }
         }
 

@@ -17,6 +17,7 @@ namespace ADCUnit.Tests
                 "<casesList><cases id='base'><case description='b1' /></cases>" +
                 "<cases id='middle' cases='base'><case description='m1' /><other /></cases>" +
                 "<cases id='top' cases='middle, base'><case description='t1' /><case description='t2' /></cases>" +
+                "<cases id='loop' cases='loop, back'><case description='l1' /></cases><cases id='back' cases='loop'><case description='k1' /></cases>" +
                 "<group id='ignored' /></casesList>");
             File.WriteAllText(Path.Combine(folder, "broken.xml"), "<casesList>");
             CasesManager.LoadDefaultInstance(folder);
@@ -26,6 +27,8 @@ namespace ADCUnit.Tests
             Assert.Equal(new[] {"b1", "m1", "t1", "t2"}, manager.GetCases("base, top,unknown").Select(c => c.Description));
             Assert.False(manager.IsExist("ignored"));
             Assert.Empty(manager.GetCases(""));
+            // A group that references itself, directly or through another, is added once.
+            Assert.Equal(new[] {"k1", "l1"}, manager.GetCases("loop").Select(c => c.Description));
 
             // A group registered again replaces the first, on this instance only.
             var doc = new XmlDocument();
