@@ -306,9 +306,9 @@ namespace ADCUnit.Units
         {
             _assertCount++;
             var pattern = assertNode.InnerText;
-            // The pattern is the raw inner text of the node. An invalid pattern throws here, and
-            // no failed result is returned for it.
-            var regex = new Regex(pattern);
+            // The pattern is the raw inner text of the node. An invalid pattern fails the assert.
+            var regex = NewRegex(pattern, assertNode);
+            if (regex == null) return false;
             if (assertNode.Name == "assert_match")
             {
                 if (regex.IsMatch(_headOutput)) return true;
@@ -326,6 +326,22 @@ namespace ADCUnit.Units
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// Returns null, with the error message set, for a pattern that does not parse.
+        /// </summary>
+        private Regex? NewRegex(string pattern, XmlNode assertNode)
+        {
+            try
+            {
+                return new Regex(pattern);
+            }
+            catch (ArgumentException ex)
+            {
+                _errorMessage = "Incorrect pattern '" + pattern + "' in " + assertNode.Name + ": " + ex.Message;
+                return null;
+            }
         }
 
         /// <summary>
@@ -476,7 +492,8 @@ namespace ADCUnit.Units
         {
             _assertCount++;
             var expected = assertNode.InnerText;
-            var regex = new Regex(expected);
+            var regex = NewRegex(expected, assertNode);
+            if (regex == null) return false;
             if (assertNode.Name == "assert_match")
             {
                 if (regex.IsMatch(output)) return true;
@@ -507,15 +524,15 @@ namespace ADCUnit.Units
             var htmlDocument = new HtmlDocument();
             htmlDocument.LoadHtml(output);
             HtmlNodeCollection? htmlSelectedNodes = null;
-            // An invalid XPath is swallowed and leaves the selection null. Count-style asserts
-            // then see zero nodes, so assert_not_exist and assert_count of 0 pass.
+            // An invalid XPath fails the select_nodes before any of its asserts runs.
             try
             {
                 htmlSelectedNodes = htmlDocument.DocumentNode.SelectNodes(xPath);
             }
-            catch
+            catch (Exception ex)
             {
-                // ignored
+                _errorMessage = "Incorrect 'xPath' in select_nodes: " + ex.Message;
+                return false;
             }
 
             for (var node = 0; node < selectNodes.ChildNodes.Count; node++)
@@ -754,7 +771,8 @@ namespace ADCUnit.Units
         {
             _assertCount++;
             var expected = assertNode.InnerText;
-            var regex = new Regex(expected);
+            var regex = NewRegex(expected, assertNode);
+            if (regex == null) return false;
             var outputDetected = "";
             var isAllDifferents = (htmlNodes == null || htmlNodes.Count == 0) ? false : true;
             if (isAllDifferents)

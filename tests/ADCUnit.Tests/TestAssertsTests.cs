@@ -34,6 +34,7 @@ namespace ADCUnit.Tests
         [InlineData("", "<assert_match>class=\"a b\"</assert_match><assert_not_match>table</assert_not_match>", "")]
         [InlineData("", "<assert_match>table</assert_match>", "Expected output match the pattern 'table' but was not found")]
         [InlineData("", "<assert_not_match>&lt;li</assert_not_match>", "Expected output not match the pattern '<li' but at least one match.")]
+        [InlineData("", "<assert_match>(</assert_match>", "Incorrect pattern '(' in assert_match: ")]
         public void OutputErrorAndMatchAsserts(string errorCode, string asserts, string error)
         {
             Check(Run(errorCode, asserts), error);
@@ -51,6 +52,7 @@ namespace ADCUnit.Tests
         [InlineData("<head><assert_not_contains>T</assert_not_contains></head>", "Expected the 'head' not contains the 'T' but was found.")]
         [InlineData("<placeholder><assert_match>table</assert_match></placeholder>", "Expected the 'placeholder' match the pattern 'table' but was '<ul>")]
         [InlineData("<placeholder><assert_not_match>li</assert_not_match></placeholder>", "Expected the 'placeholder' not match the pattern 'li' but match is found")]
+        [InlineData("<head><assert_not_match>(</assert_not_match></head>", "Incorrect pattern '(' in assert_not_match: ")]
         public void SectionAsserts(string asserts, string error)
         {
             Check(Run("", asserts), error);
@@ -65,6 +67,8 @@ namespace ADCUnit.Tests
                     "<select_nodes xPath='//table'><assert_not_exist /><assert_count value='0' /><assert_empty /><assert_has_not_attr name='class' /></select_nodes>" +
                     "<select_nodes xPath='//li[2]'><assert_equals>&lt;li class=\"a b\"&gt;y&lt;/li&gt;</assert_equals><assert_has_attr name='class' value='a b' /></select_nodes>", "")]
         [InlineData("<select_nodes><assert_exist /></select_nodes>", "select_nodes require the 'xPath' attribute")]
+        [InlineData("<select_nodes xPath='//li['><assert_not_exist /></select_nodes>", "Incorrect 'xPath' in select_nodes: ")]
+        [InlineData("<select_nodes xPath='//li'><assert_match>(</assert_match></select_nodes>", "Incorrect pattern '(' in assert_match: ")]
         [InlineData("<select_nodes xPath='//li'><assert_count /></select_nodes>", "Missing 'value' in assert_count")]
         [InlineData("<select_nodes xPath='//li'><assert_count value='two' /></select_nodes>", "Incorrect 'value' in assert_count, expected a non-negative number")]
         [InlineData("<select_nodes xPath='//li'><assert_count value='2' is='bigger' /></select_nodes>", "Incorrect comparator 'bigger' in assert_count")]
