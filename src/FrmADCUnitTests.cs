@@ -114,12 +114,11 @@ namespace ADCUnit
                 // Open key
                 RegistryKey rk = Registry.LocalMachine.OpenSubKey(path);
 
-                // A missing key yields "". A missing value makes ToString throw, and the catch
-                // below also yields "".
+                // A missing key or a missing value yields "".
                 if (rk == null) return "";
 
                 // Read value content
-                string result = rk.GetValue(subKey).ToString();
+                string result = (rk.GetValue(subKey) ?? "").ToString();
 
                 rk.Close();
 
@@ -151,6 +150,8 @@ namespace ADCUnit
 
                 // Write value
                 rk.SetValue(subKey,value, kind);
+
+                rk.Close();
             }
             catch 
             {
