@@ -13,9 +13,9 @@ namespace ADCUnit.Units
         /// Builds a test from its XML definition. Setup problems are stored in _lastException
         /// instead of thrown, so Run can report them as a failed result.
         /// </summary>
-        public Test(string adcFilePath, XmlNode fixture, XmlNode definition, ICase? @case = null)
+        public Test(string adcDirPath, XmlNode fixture, XmlNode definition, ICase? @case = null)
         {
-            _adcFilePath = adcFilePath;
+            _adcDirPath = adcDirPath;
             _definition = definition;
             if (_definition.Attributes != null && _definition.Attributes["id"] != null)
             {
@@ -46,7 +46,7 @@ namespace ADCUnit.Units
             // A fixture that FixtureHelper resolves for this definition takes precedence over the
             // fixture passed in. The passed-in fixture stays in use only when the lookup returns
             // null.
-            var fixtureNode = FixtureHelper.GetFixture(adcFilePath, _definition);
+            var fixtureNode = FixtureHelper.GetFixture(adcDirPath, _definition);
             if (fixtureNode != null) _fixture = fixtureNode;
 
             // If the definition has several children with the same name, the last one wins.
@@ -129,7 +129,7 @@ namespace ADCUnit.Units
 
             // The file must be loaded before Arrange, because the arrange steps work on the loaded
             // engine.
-            _adcEngine.LoadADCFile(_adcFilePath);
+            _adcEngine.LoadADCFile(_adcDirPath);
 
             Arrange();
 
@@ -187,7 +187,7 @@ namespace ADCUnit.Units
         {
             if (_case != null && !string.IsNullOrEmpty(_case.Fixture))
             {
-                var arrangeNode = FixtureHelper.GetArrangeNode(_adcFilePath, _case.Fixture);
+                var arrangeNode = FixtureHelper.GetArrangeNode(_adcDirPath, _case.Fixture);
                 if (arrangeNode != null)
                 {
                     Arrange(arrangeNode);
@@ -980,7 +980,7 @@ namespace ADCUnit.Units
 
         #region class members
         private readonly Exception? _lastException;
-        private readonly string _adcFilePath = "";
+        private readonly string _adcDirPath = "";
         private readonly string _id = "";
         private readonly string _description = "";
 
