@@ -694,31 +694,27 @@ namespace ADCUnit.Units
             var expected = assertNode.InnerText;
             var outputDetected = "";
             // The flag starts true when there are nodes and is cleared by the first node whose
-            // OuterHtml differs from the expected text. The name does not describe that.
-            var isDifferent = (htmlNodes == null || htmlNodes.Count == 0) ? false : true;
-            if (isDifferent)
+            // OuterHtml differs from the expected text.
+            var allEqual = htmlNodes != null && htmlNodes.Count > 0;
+            if (allEqual)
             {
                 foreach (var nodeDetected in htmlNodes
                              .Where(t => t.OuterHtml != expected))
                 {
                     outputDetected = nodeDetected.OuterHtml;
-                    isDifferent = false;
+                    allEqual = false;
                     break;
                 }
-            }
-            else
-            {
-                isDifferent = false;
             }
 
             if (assertNode.Name == "assert_equals")
             {
-                if (isDifferent) return true;
+                if (allEqual) return true;
                 _errorMessage = "Expected the '" + xPath + "' elements in the '" + sectionName + "' are equals to '" + expected + "' but was " + outputDetected;
                 return false;
             }
 
-            if (!isDifferent) return true;
+            if (!allEqual) return true;
             // assert_not_equals
             _errorMessage = "Expected the '" + xPath + "' elements in the '" + sectionName + "' are differents to '" + expected + "' but at least one of them is equal";
             return false;
@@ -734,30 +730,26 @@ namespace ADCUnit.Units
             _assertCount++;
             var expected = assertNode.InnerText;
             var outputDetected = "";
-            var isAllDifferents = (htmlNodes == null || htmlNodes.Count == 0) ? false : true;
-            if (isAllDifferents)
+            var allContain = htmlNodes != null && htmlNodes.Count > 0;
+            if (allContain)
             {
                 foreach (var nodeDetected in htmlNodes
                              .Where(t => !t.OuterHtml.Contains(expected)))
                 {
                     outputDetected = nodeDetected.OuterHtml;
-                    isAllDifferents = false;
+                    allContain = false;
                     break;
                 }
-            }
-            else
-            {
-                isAllDifferents = false;
             }
 
             if (assertNode.Name == "assert_contains")
             {
-                if (isAllDifferents) return true;
+                if (allContain) return true;
                 _errorMessage = "Expected the '" + xPath + "' elements in the '" + sectionName + "' contains '" + expected + "' but was " + outputDetected;
                 return false;
             }
 
-            if (!isAllDifferents) return true;
+            if (!allContain) return true;
             _errorMessage = "Expected the '" + xPath + "' elements in the '" + sectionName + "' doesn't contains '" + expected + "' but at least one of them contains that value";
             return false;
         }
@@ -774,31 +766,27 @@ namespace ADCUnit.Units
             var regex = NewRegex(expected, assertNode);
             if (regex == null) return false;
             var outputDetected = "";
-            var isAllDifferents = (htmlNodes == null || htmlNodes.Count == 0) ? false : true;
-            if (isAllDifferents)
+            var allMatch = htmlNodes != null && htmlNodes.Count > 0;
+            if (allMatch)
             {
                 foreach (var nodeDetected in htmlNodes
                              .Where(t => !regex.IsMatch(t.OuterHtml)))
                 {
                     outputDetected = nodeDetected.OuterHtml;
-                    isAllDifferents = false;
+                    allMatch = false;
                     break;
                 }
-            }
-            else
-            {
-                isAllDifferents = false;
             }
 
             if (assertNode.Name == "assert_match")
             {
-                if (isAllDifferents) return true;
+                if (allMatch) return true;
                 _errorMessage = "Expected the '" + xPath + "' elements in the '" + sectionName + "' match the pattern '" +
                                 expected + "' but was " + outputDetected;
                 return false;
             }
 
-            if (!isAllDifferents) return true;
+            if (!allMatch) return true;
             _errorMessage = "Expected the '" + xPath + "' elements in the '" + sectionName + "' doesn't match the pattern '" +
                             expected + "' but at least one of them match that value: '" + outputDetected + "'";
             return false;
@@ -896,7 +884,7 @@ namespace ADCUnit.Units
         private bool AssertHasAttrTestEquals(string sectionName, string xPath, HtmlNodeCollection? htmlNodes, string attName, XmlNode assertNode)
         {
             _assertCount++;
-            var didCheck = true;
+            var allEqual = true;
 
             var expectedValue = assertNode.Attributes["value"]!.Value;
             var valueToCompare = "";
@@ -905,28 +893,28 @@ namespace ADCUnit.Units
                 if (!node.HasAttributes)
                 {
                     valueToCompare = "Null";
-                    didCheck = false;
+                    allEqual = false;
                     break;
                 }
 
                 if (node.Attributes[attName] == null || node.Attributes[attName].Value != expectedValue)
                 {
                     valueToCompare = node.Attributes[attName] == null ? "Null" : node.Attributes[attName].Value;
-                    didCheck = false;
+                    allEqual = false;
                     break;
                 }
             }
 
             if (assertNode.Name == "assert_has_attr")
             {
-                if (didCheck) return true;
+                if (allEqual) return true;
                 _errorMessage = "Expected the '" + xPath + "' elements has the attribute '" + attName + "' equals to '" + expectedValue +
                                 "' in the '" + sectionName +
                                 "' but was " + valueToCompare;
                 return false;
             }
 
-            if (!didCheck) return true;
+            if (!allEqual) return true;
             _errorMessage = "Expected the '" + xPath + "' elements has not the attribute '" + attName + "' equals to '" + expectedValue +
                             "' in the '" + sectionName +
                             "' but at least one of them is equal";
@@ -940,14 +928,14 @@ namespace ADCUnit.Units
         private bool AssertHasAttrTestContains(string sectionName, string xPath, HtmlNodeCollection? htmlNodes, string attName, XmlNode assertNode)
         {
             _assertCount++;
-            var didCheck = true;
+            var allContain = true;
             var expectedValue = assertNode.Attributes["contains"]!.Value;
             var valueToCompare = "";
             foreach (var node in htmlNodes!)
             {
                 if (!node.HasAttributes)
                 {
-                    didCheck = false;
+                    allContain = false;
                     valueToCompare = "Null";
                     break;
                 }
@@ -955,21 +943,21 @@ namespace ADCUnit.Units
                 if (node.Attributes[attName] == null || !node.Attributes[attName].Value.Contains(expectedValue))
                 {
                     valueToCompare = node.Attributes[attName] == null ? "Null" : node.Attributes[attName].Value;
-                    didCheck = false;
+                    allContain = false;
                     break;
                 }
             }
 
             if (assertNode.Name == "assert_has_attr")
             {
-                if (didCheck) return true;
+                if (allContain) return true;
                 _errorMessage = "Expected the '" + xPath + "' elements has the attribute '" + attName + "' which contains '" +
                                 expectedValue +"' in the '" + sectionName +
                                 "' but was " + valueToCompare;
                 return false;
             }
 
-            if (!didCheck) return true;
+            if (!allContain) return true;
             _errorMessage = "Expected the '" + xPath + "' elements has not the attribute '" + attName + "' which contains '" +
                             expectedValue + "' in the '" + sectionName +
                             "' but at least one of them contains the value";
