@@ -226,12 +226,12 @@ namespace ADCUnit.Units
             }
 
             // Append the units tests
-            StringBuilder sb2 = new StringBuilder();
-            sb2.AppendLine(@"<?xml version=""1.0"" encoding=""utf-8""?>");
+            StringBuilder sb = new StringBuilder();
+            sb.AppendLine(@"<?xml version=""1.0"" encoding=""utf-8""?>");
             // Generated tests use the same namespace and schema as hand-written test files, so
             // LoadTests parses both the same way.
-            sb2.AppendLine(@"<tests xmlns=""http://www.syvonix.com/ADCUnitTestSchema"" xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xsi:schemaLocation=""http://www.syvonix.com/ADCUnitTestSchema ../../../UnitTests.xsd"">");
-            sb2.AppendLine("<units>");
+            sb.AppendLine(@"<tests xmlns=""http://www.syvonix.com/ADCUnitTestSchema"" xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xsi:schemaLocation=""http://www.syvonix.com/ADCUnitTestSchema ../../../UnitTests.xsd"">");
+            sb.AppendLine("<units>");
          
             // Append unit tests for each output and each question type allowed by the constraints
             if (questionsConstraintNode.Attributes != null)
@@ -259,20 +259,20 @@ namespace ADCUnit.Units
                         // and description use the escaped one. For output "o1" and question
                         // "radio" this gives id auto_test_not_error_o1_with_radio and fixture
                         // radio.xml.
-                        sb2.AppendFormat("<test id=\"auto_test_not_error_{1}_with_{0}\" description=\"The output of `{1}` should not be produce an error with `{0}` question\" fixture=\"" + name +
+                        sb.AppendFormat("<test id=\"auto_test_not_error_{1}_with_{0}\" description=\"The output of `{1}` should not be produce an error with `{0}` question\" fixture=\"" + name +
                                      ".xml\"><arrange><output id=\"{1}\" /></arrange>\r\n<asserts><assert_not_error  /></asserts>\r\n</test>\r\n", SecurityElement.Escape(name), outputId);
                         // Each output and allowed question pair yields two tests, so 2 outputs and
                         // 3 types give 12 tests.
-                        sb2.AppendFormat("<test id=\"auto_test_not_empty_{1}_with_{0}\" description=\"The output of `{1}` should not be empty with `{0}` question\" fixture=\"" + name +
+                        sb.AppendFormat("<test id=\"auto_test_not_empty_{1}_with_{0}\" description=\"The output of `{1}` should not be empty with `{0}` question\" fixture=\"" + name +
                                      ".xml\"><arrange><output id=\"{1}\" /></arrange>\r\n<asserts><assert_not_empty  /></asserts>\r\n</test>\r\n", SecurityElement.Escape(name), outputId);
                     }
                 }
             }
             // Reached even when the constraint node has no attributes, giving an empty units
             // element; LoadTests then fails with "No unit tests to run".
-            sb2.AppendLine("</units>");
-            sb2.AppendLine("</tests>");
-            return sb2.ToString();
+            sb.AppendLine("</units>");
+            sb.AppendLine("</tests>");
+            return sb.ToString();
         }
 
         /// <summary>
