@@ -259,10 +259,9 @@ namespace ADCUnit
                 // errors return without building the form.
                 InitEngine();
 
-                int i;
                 // The tests are run first and reported afterwards, so the progress characters
                 // appear together once every test has finished.
-                for (i = 0; i < _testDataCollection.Count; i++)
+                for (int i = 0; i < _testDataCollection.Count; i++)
                 {
                     RunTest(i);
                 }

@@ -101,8 +101,7 @@ namespace ADCUnit.Units
             var identity = "";
             if (browser.Attributes != null)
             {
-                var attributes = browser.Attributes;
-                foreach (XmlAttribute attribute in attributes)
+                foreach (XmlAttribute attribute in browser.Attributes)
                 {
                     var s = "";
                     switch (attribute.Name)
@@ -158,8 +157,7 @@ namespace ADCUnit.Units
                 // Every attribute of a resolution element is taken as is. Two resolution elements
                 // merge into one list, for example width:1024,height:768.
                 if (node.Name != "resolution" || node.Attributes == null) continue;
-                var attributes = node.Attributes;
-                foreach (XmlAttribute attribute in attributes)
+                foreach (XmlAttribute attribute in node.Attributes)
                 {
                     if (resolution.Length > 0)
                     {

@@ -229,9 +229,7 @@ namespace ADCUnit.Units
 
         public ICasesManager Clone()
         {
-            var clone = new CasesManager { _casesCollection = _casesCollection.Clone() as Hashtable };
-
-            return clone;
+            return new CasesManager { _casesCollection = _casesCollection.Clone() as Hashtable };
         }
 
         #endregion

@@ -73,7 +73,7 @@ namespace ADCUnit.Units
 
             FixtureCache.Add(fixtureName, fixtureDocument.DocumentElement);
 
-            return (XmlNode)FixtureCache[fixtureName];
+            return fixtureDocument.DocumentElement;
         }
 
         public static XmlNode GetArrangeNode(string adcDirPath, string fixtureName)
