@@ -193,12 +193,12 @@ namespace ADCUnit.Units
                     // Find the constraints
                     foreach (
                         XmlNode subchild in
-                            child.ChildNodes.Cast<XmlNode>().Where(child1 => child1.Name == "constraints").SelectMany(
-                                child1 =>
-                                    child1.ChildNodes.Cast<XmlNode>()
+                            child.ChildNodes.Cast<XmlNode>().Where(constraints => constraints.Name == "constraints").SelectMany(
+                                constraints =>
+                                    constraints.ChildNodes.Cast<XmlNode>()
                                         .Where(sub => sub.Attributes != null)
                                         .Where(sub => sub.Attributes != null && (sub.Attributes["on"] != null && sub.Attributes["on"].Value == "questions")),
-                                (child1, sub) => sub))
+                                (constraints, sub) => sub))
                     {
                         // Only constraint children whose "on" attribute equals "questions" reach
                         // this point.
@@ -334,9 +334,9 @@ namespace ADCUnit.Units
             }
 
             XmlNode unitsNode = null;
-            foreach (XmlNode node1 in dom.DocumentElement.ChildNodes.Cast<XmlNode>().Where(node => node.Name == "units"))
+            foreach (XmlNode units in dom.DocumentElement.ChildNodes.Cast<XmlNode>().Where(node => node.Name == "units"))
             {
-                unitsNode = node1;
+                unitsNode = units;
             }
             if (unitsNode == null)
             {
@@ -439,9 +439,9 @@ namespace ADCUnit.Units
             {
                 // Cases are registered before the units check and go to the shared manager
                 // instance, so they remain registered even when this load fails.
-                foreach (XmlNode node1 in casesNode.ChildNodes.Cast<XmlNode>().Where(node => node.Name == "cases"))
+                foreach (XmlNode cases in casesNode.ChildNodes.Cast<XmlNode>().Where(node => node.Name == "cases"))
                 {
-                    casesManager.RegisterCases(node1);
+                    casesManager.RegisterCases(cases);
                 }
 
             }
